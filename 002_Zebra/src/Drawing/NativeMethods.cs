@@ -49,6 +49,66 @@ namespace Zebra.Drawing
         public static extern IntPtr SetFocus(IntPtr hWnd);
     }
 
+    // global GDI functions for drawing on a device context
+    public class GdiGraphics
+    {
+        // gets device-specific information for the specified device
+        //      0 IntPtr hdc : A handle to the device context
+        //      1 CAPS nIndex : The item to be returned
+        // return value
+        //      Int32 : the value of the desired item
+        [DllImport("coredll.dll")]
+        public static extern Int32 GetDeviceCaps(IntPtr hdc, CAPS nIndex);
+
+        // selects an object (font, bitmap ...) into the specified device context
+        // return value
+        //      IntPtr : the handle of the object being replaced, NULL on failure
+        [DllImport("coredll.dll")]
+        public static extern IntPtr SelectObject(IntPtr hdc, IntPtr hgdiobj);
+
+        // deletes a font, bitmap ... and frees all system resources associated with it
+        [DllImport("coredll.dll")]
+        public static extern Int32 DeleteObject(IntPtr hObject);
+
+        // draws a string at x, y using the currently selected font and text alignment
+        //      5 string lpString : the text, cbCount characters of it
+        // return value
+        //      Int32 : nonzero on success
+        [DllImport("coredll.dll", CharSet = CharSet.Unicode)]
+        public static extern Int32 ExtTextOut(IntPtr hdc, Int32 X, Int32 Y, Int32 fuOptions, IntPtr lprc, string lpString, Int32 cbCount, IntPtr lpDx);
+    }
+
+    // global functions for printing through a printer driver
+    public class WinIO
+    {
+        // creates a device context for a device (printer) through its driver
+        //      0 string lpszDriver : the driver's dll
+        //      1 string lpszDevice : the device name
+        //      2 string lpszOutput : the port, as "LPT1:"
+        //      3 IntPtr lpInitData : a DEVMODE, or NULL for the driver's defaults
+        // return value
+        //      IntPtr : the device context, NULL on failure
+        [DllImport("coredll.dll", CharSet = CharSet.Unicode)]
+        public static extern IntPtr CreateDC(string lpszDriver, string lpszDevice, string lpszOutput, IntPtr lpInitData);
+
+        // starts a print job, returns the job identifier (greater than zero) on success
+        [DllImport("coredll.dll", CharSet = CharSet.Unicode)]
+        public static extern Int32 StartDoc(IntPtr hdc, ref DOCINFO lpdi);
+
+        [DllImport("coredll.dll")]
+        public static extern Int32 StartPage(IntPtr hdc);
+
+        [DllImport("coredll.dll")]
+        public static extern Int32 EndPage(IntPtr hdc);
+
+        [DllImport("coredll.dll")]
+        public static extern Int32 EndDoc(IntPtr hdc);
+
+        // deletes the device context, returns nonzero on success
+        [DllImport("coredll.dll")]
+        public static extern Int32 DeleteDC(IntPtr hdc);
+    }
+
     /// <summary>
     /// Values for the GDI SetBkMode call: with TRANSPARENT the background is left as is behind
     /// text, with OPAQUE it is filled with the background colour.
