@@ -212,7 +212,8 @@ namespace Zebra.KR
             try
             {
                 parentKey = Registry.LocalMachine.OpenSubKey("Printers\\" + m_strRegKey + "\\Settings\\" + "RegKeyFlush", true);
-                parentKey.SetValue("Value", use);
+                // Stored as an integer, the form that GetRegFlushKey and Load read.
+                parentKey.SetValue("Value", Convert.ToInt32(use));
                 // Reads the stored value back. Disabling always returns false, because use is
                 // false.
                 ret = use & Convert.ToBoolean(parentKey.GetValue("Value"));
@@ -510,7 +511,8 @@ namespace Zebra.KR
             m_settings.Clear();
 
             // && short-circuits. The first key that cannot be read stops the load and leaves the
-            // map partly filled. The PresenterTimeout entry also adds PresenterMode.
+            // map partly filled. The PresenterTimeout entry also adds PresenterMode, and the Speed
+            // entry adds "6".
             retVal = (addSettingToMap(PageMode) &&
                 addSettingToMap(CutMode) &&
                 addSettingToMap(ContextWidth) &&
@@ -618,9 +620,11 @@ namespace Zebra.KR
             {
                 if (keyName.CompareTo(Speed) == 0)
                 {
-                    // Converts the stored index 1–19 back to a raw speed.
+                    // Converts the stored index 1–19 back to a raw speed. The secondary pulse time
+                    // ("6") follows from the speed.
                     int tempPrintSpeed = GetPrintSpeed(iRetVal);
                     m_settings.Add(keyName, new KRSetting(this, keyName, tempPrintSpeed.ToString()));
+                    m_settings.Add("6", new KRSetting(this, "6", GetSecondaryPulseTime(tempPrintSpeed).ToString()));
                 }
                 else if (keyName.CompareTo(PresenterLoopLength) == 0)
                 {
@@ -670,7 +674,7 @@ namespace Zebra.KR
                 case 3: returnValue = 49; break;
                 case 4: returnValue = 50; break;
                 case 5: returnValue = 51; break;
-                case 6: returnValue = 53; break;
+                case 6: returnValue = 52; break;
                 case 7: returnValue = 53; break;
                 case 8: returnValue = 55; break;
                 case 9: returnValue = 57; break;
