@@ -194,8 +194,8 @@ namespace Zebra.KR
 			enuSizeState = SizeState.rsBuildBuffer;
 			enuStreamState = StreamState.ssCommandReady;
 
-			// This loop index hides the lngLineIndex field, which PurgeStream still reads.
-			for(long lngLineIndex = top; lngLineIndex < bitmapHeight; lngLineIndex++)
+			// The loop runs on the lngLineIndex field, which PurgeStream reads.
+			for(lngLineIndex = top; lngLineIndex < bitmapHeight; lngLineIndex++)
 			{
 				switch(typLines[lngLineIndex].enuCompressionType)
 				{

@@ -776,7 +776,7 @@ namespace Zebra.KR
 
 		}
 
-		private Int32[] getParameters(string xmlFromPrinter)
+		public Int32[] getParameters(string xmlFromPrinter)
 		{
 			string error = "";
 			// Entries start as parameter ids and are overwritten in place with the values read, so
@@ -822,7 +822,7 @@ namespace Zebra.KR
 		}
 
 
-		private string[] getConfig(string xmlFromPrinter)
+		public string[] getConfig(string xmlFromPrinter)
 		{
 			string[] config = new string[3];
 

@@ -254,10 +254,11 @@ namespace Zebra.KR
 
         private void AllocateBuffers()
         {
-            // Bytes per raster row: a width of 639 gives 79, plus 1 because 639 is odd, for 80.
+            // Bytes per raster row: a width of 639 gives 79, plus 1 for the 7 pixels left over, for
+            // 80.
             WidthOfRasterAreaInBytes = bitmapWidthInPixel / 8;
 
-            if (bitmapWidthInPixel % 2 == 1) WidthOfRasterAreaInBytes++;
+            if (bitmapWidthInPixel % 8 != 0) WidthOfRasterAreaInBytes++;
 
             // Holds two rows: the previous row in the first half and the current row in the
             // second.

@@ -1,0 +1,187 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using Xunit;
+using Zebra.KR;
+
+namespace Tests
+{
+    public class PrinterOperationsTests
+    {
+        /// <summary>
+        /// The parameter setup that PrintBitmap sends for the default settings: secondary and
+        /// primary pulse time, speed, loop length, no cut after form feed, no mark sensing, roll
+        /// page length 92, presenter timeout and length addition, print width 80, advance 0.
+        /// </summary>
+        static readonly byte[] DefaultSetup =
+        {
+            0x1B, 0x26, 0x70, 0x06, 0x00, 0x78, 0x1B, 0x26, 0x70, 0x07, 0x00, 0x09, 0x1B, 0x26, 0x70, 0x08, 0x96,
+            0x1B, 0x26, 0x70, 0x09, 0x01, 0xA0, 0x1B, 0x26, 0x70, 0x22, 0x00, 0x1B, 0x26, 0x70, 0x23, 0x00,
+            0x1B, 0x26, 0x70, 0x25, 0x00, 0x5C, 0x1B, 0x26, 0x70, 0x2D, 0x00, 0x00, 0x1B, 0x26, 0x70, 0x2F, 0x00, 0x00,
+            0x1B, 0x26, 0x70, 0x30, 0x50, 0x1B, 0x26, 0x70, 0x31, 0x00,
+        };
+
+        /// <summary>
+        /// Feed 1 mm, cut, then eject 50.
+        /// </summary>
+        static readonly byte[] DefaultPaperHandling = { 0x1B, 0x4A, 0x60, 0x1B, 0x1E, 0x1B, 0x0C, 50 };
+
+        public PrinterOperationsTests()
+        {
+            StandInRegistry.ResetSettings();
+        }
+
+        static Bitmap White(int width, int height)
+        {
+            var bitmap = new Bitmap(width, height);
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+                graphics.Clear(Color.White);
+            return bitmap;
+        }
+
+        static void AssertPrinted(byte[] received)
+        {
+            Assert.Equal(DefaultSetup, received.Take(DefaultSetup.Length));
+            Assert.Equal(DefaultPaperHandling, received.Skip(received.Length - DefaultPaperHandling.Length));
+        }
+
+        [Fact]
+        public void TheStatusIsThePrintersStatusByte()
+        {
+            var printer = new StandInPrinter("LPT5:");
+            File.WriteAllBytes(Path.Combine(printer.Folder, "status"), new byte[] { 0x42 });
+
+            Assert.Equal(0x42, new KRConfig(printer.Port).GetStatus());
+        }
+
+        [Fact]
+        public void APortWithNoPrinterIsRefused()
+        {
+            var config = new KRConfig("LPT9:");
+
+            Assert.Equal("Error connecting to printer", Assert.Throws<Exception>(() => config.GetStatus()).Message);
+            Assert.Equal("Error connecting to printer", Assert.Throws<Exception>(() => config.getConfigSheetsXMLFromPrinter()).Message);
+            Assert.Equal("Error connecting to printer", Assert.Throws<Exception>(() => config.PrintBitmap(White(8, 8))).Message);
+            Assert.Equal("Error connecting to printer.", Assert.Throws<Exception>(() => config.SetBmMode()).Message);
+        }
+
+        [Fact]
+        public void TheConfigurationComesFromThePrinter()
+        {
+            var printer = new StandInPrinter("LPT5:");
+            var config = new KRConfig(printer.Port);
+
+            string xml = config.getConfigSheetsXMLFromPrinter();
+
+            Assert.Equal(printer.Xml, xml);
+            Assert.Equal("TTP2030-0001", config.GetSerialNumber());
+            Assert.Equal(new[] { "TTP2030-0001", "412", "103" }, config.getConfig(xml));
+            Assert.Equal(new[] { 150, 393, 150, 416, 1, 140, 4, 3, 0, 0, 0, 80, 50, 0, 1, 20, 80, 5, 10, 1200, 35000, 310, 86400 }, config.getParameters(xml));
+            var missing = Assert.Throws<Exception>(() => config.getParameters(xml.Replace("id=\"68\"", "id=\"99\"")));
+            Assert.StartsWith("Error reading parameters: 68.", missing.Message);
+        }
+
+        [Fact]
+        public void CommandsAndBytesReachThePrinter()
+        {
+            var printer = new StandInPrinter("LPT5:");
+            var config = new KRConfig(printer.Port);
+
+            config.SetBmMode();
+            config.SetContinuousMode();
+            config.FeedOneReceipt();
+            config.PrintConfigSheet();
+            config.DisableActiveStatus();
+            config.SaveParameter();
+            config.ClearKioskPresenter();
+            config.SendPrnFileToPrinter(new byte[] { 1, 2, 3 });
+            Assert.True(config.WriteToPrinter(new byte[] { 0x1B, 0x05, 0x07 }, 3));
+            Assert.Equal(new byte[] { 4, 12 }, config.ReadBytesFromPrinter(2));
+            config.WriteToPrinter(new byte[] { 0x1B, 0x05, 0x01 }, 3);
+            Assert.Equal(File.ReadAllText(Path.Combine(printer.Folder, "answer-01")), config.ReadStringFromPrinter());
+            Assert.True(config.WriteStringToPrinter("AB"));
+
+            Assert.Equal(new byte[]
+            {
+                0x1B, 0x26, 0x50, 0x23, 0x01, 0x1B, 0x23,
+                0x1B, 0x26, 0x50, 0x23, 0x00, 0x1B, 0x23,
+                0x1E, 0x5B,
+                0x1B, 0x50, 0x00,
+                0x1B, 0x26, 0x50, 0x41, 0x00, 0x1B, 0x26, 0x04, 0x00,
+                0x1B, 0x26, 0x04, 0x00,
+                0x05,
+                1, 2, 3,
+                0x1B, 0x05, 0x07, 0x1B, 0x05, 0x01, (byte)'A', (byte)'B',
+            }, printer.Received);
+        }
+
+        [Fact]
+        public void ABitmapIsSentAsSetupRowsAndPaperHandling()
+        {
+            var printer = new StandInPrinter("LPT5:");
+            Bitmap bitmap = White(639, 40);
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+                graphics.FillRectangle(Brushes.Black, 160, 10, 160, 10);
+
+            new KRConfig(printer.Port).PrintBitmap(bitmap);
+
+            byte[] received = printer.Received;
+            AssertPrinted(received);
+            byte[] rows = received.Skip(DefaultSetup.Length).Take(received.Length - DefaultSetup.Length - DefaultPaperHandling.Length).ToArray();
+            // 10 blank rows fed, then one stream: the bar's row (left margin 20, 20 times 0xFF)
+            // repeated 9 times; the blank rows at the end are not fed.
+            Assert.Equal(new byte[] { 0x1B, 0x4A, 10, 0x1B, 0x53, 5, 20, 20, 0xFF, 1, 9 }, rows);
+        }
+
+        [Fact]
+        public void TheLabelIsPrintedAsABitmapFromThePrintersValues()
+        {
+            var printer = new StandInPrinter("LPT5:");
+            var config = new KRConfig(printer.Port);
+            string xml = config.getConfigSheetsXMLFromPrinter();
+            int sent = printer.Received.Length;
+
+            config.printParameterAndConfigFromBitmap(config.getParameters(xml), config.getConfig(xml));
+
+            byte[] received = printer.Received.Skip(sent).ToArray();
+            AssertPrinted(received);
+            Assert.True(StandInPrinter.IndexOf(received, new byte[] { 0x1B, 0x53 }) > 0);
+            Assert.Equal("150", new KRSettings().GetSetting(KRSettings.ContextHeight).Value());
+        }
+
+        [Fact]
+        public void FullStreamsGoOnWithTheRowThatDidNotFit()
+        {
+            var printer = new StandInPrinter("LPT5:");
+            Bitmap bitmap = White(639, 120);
+            // Rows 1 to 99 have a bar of 4 black bytes, each at another place than the row before:
+            // more than one stream holds.
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+                for (int y = 1; y < 100; y++)
+                    graphics.FillRectangle(Brushes.Black, 8 * (y % 40 + 1), y, 32, 1);
+
+            new KRConfig(printer.Port).PrintBitmap(bitmap);
+
+            byte[] received = printer.Received;
+            AssertPrinted(received);
+            // Each row's bar is one run of 0xFF.
+            Assert.Equal(99, received.Count(b => b == 0xFF));
+        }
+
+        [Fact]
+        public void ARowWhoseWidthIsNoMultipleOfEightKeepsItsLastPixels()
+        {
+            var printer = new StandInPrinter("LPT5:");
+            Bitmap bitmap = White(100, 4);
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+                graphics.FillRectangle(Brushes.Black, 96, 0, 4, 4);
+
+            new KRConfig(printer.Port).PrintBitmap(bitmap);
+
+            byte[] received = printer.Received;
+            AssertPrinted(received);
+            Assert.Contains((byte)0xF0, received);
+        }
+    }
+}
