@@ -3,6 +3,7 @@
 # stand-ins' registry seed and printer folder, so that tracked files stay unchanged:
 #   bash run.sh                         the firmware download window
 #   bash run.sh /P LPT1: /F fw.bin      the firmware download from the command line
+#   bash run.sh example LPT1: [bitmap]  the printer library's example
 #   bash run.sh test                    every test, on fresh working copies
 # The working copies are .run/registry and .run/printers (.run/test for the tests).
 set -e
@@ -23,6 +24,11 @@ x=()
 
 if [ "$1" = test ]; then
     exec "${x[@]}" dotnet test "$root/tests"
+fi
+if [ "$1" = example ]; then
+    shift
+    dotnet build -v q --nologo "$root/002_Zebra/example"
+    exec mono "$root/002_Zebra/example/bin/Debug/net48/Example.exe" "$@"
 fi
 dotnet build -v q --nologo "$root/001_FWDownload/src"
 exec "${x[@]}" mono "$root/001_FWDownload/src/bin/Debug/net48/FWDownload.exe" "$@"
