@@ -23,7 +23,7 @@ x=()
 [ -n "$DISPLAY" ] || x=(xvfb-run -a)
 
 if [ "$1" = test ]; then
-    exec "${x[@]}" dotnet test "$root/tests"
+    exec "${x[@]}" dotnet test "$root/KioskPrinter.sln"
 fi
 if [ "$1" = example ]; then
     shift
