@@ -46,6 +46,19 @@ namespace Tests
             Assert.Equal(DefaultPaperHandling, received.Skip(received.Length - DefaultPaperHandling.Length));
         }
 
+        /// <summary>
+        /// Prints the bitmap and returns what the printer received, checked to begin with the
+        /// setup and end with the paper handling.
+        /// </summary>
+        static byte[] Print(Bitmap bitmap)
+        {
+            var printer = new StandInPrinter("LPT5:");
+            new KRConfig(printer.Port).PrintBitmap(bitmap);
+            byte[] received = printer.Received;
+            AssertPrinted(received);
+            return received;
+        }
+
         [Fact]
         public void TheStatusIsThePrintersStatusByte()
         {
@@ -119,15 +132,11 @@ namespace Tests
         [Fact]
         public void ABitmapIsSentAsSetupRowsAndPaperHandling()
         {
-            var printer = new StandInPrinter("LPT5:");
             Bitmap bitmap = White(639, 40);
             using (Graphics graphics = Graphics.FromImage(bitmap))
                 graphics.FillRectangle(Brushes.Black, 160, 10, 160, 10);
 
-            new KRConfig(printer.Port).PrintBitmap(bitmap);
-
-            byte[] received = printer.Received;
-            AssertPrinted(received);
+            byte[] received = Print(bitmap);
             byte[] rows = received.Skip(DefaultSetup.Length).Take(received.Length - DefaultSetup.Length - DefaultPaperHandling.Length).ToArray();
             // 10 blank rows fed, then one stream: the bar's row (left margin 20, 20 times 0xFF)
             // repeated 9 times; the blank rows at the end are not fed.
@@ -153,7 +162,6 @@ namespace Tests
         [Fact]
         public void FullStreamsGoOnWithTheRowThatDidNotFit()
         {
-            var printer = new StandInPrinter("LPT5:");
             Bitmap bitmap = White(639, 120);
             // Rows 1 to 99 have a bar of 4 black bytes, each at another place than the row before:
             // more than one stream holds.
@@ -161,10 +169,7 @@ namespace Tests
                 for (int y = 1; y < 100; y++)
                     graphics.FillRectangle(Brushes.Black, 8 * (y % 40 + 1), y, 32, 1);
 
-            new KRConfig(printer.Port).PrintBitmap(bitmap);
-
-            byte[] received = printer.Received;
-            AssertPrinted(received);
+            byte[] received = Print(bitmap);
             // Each row's bar is one run of 0xFF.
             Assert.Equal(99, received.Count(b => b == 0xFF));
         }
@@ -172,15 +177,11 @@ namespace Tests
         [Fact]
         public void ARowWhoseWidthIsNoMultipleOfEightKeepsItsLastPixels()
         {
-            var printer = new StandInPrinter("LPT5:");
             Bitmap bitmap = White(100, 4);
             using (Graphics graphics = Graphics.FromImage(bitmap))
                 graphics.FillRectangle(Brushes.Black, 96, 0, 4, 4);
 
-            new KRConfig(printer.Port).PrintBitmap(bitmap);
-
-            byte[] received = printer.Received;
-            AssertPrinted(received);
+            byte[] received = Print(bitmap);
             Assert.Contains((byte)0xF0, received);
         }
     }
