@@ -32,11 +32,18 @@ namespace Tests
             StandInRegistry.ResetSettings();
         }
 
-        static Bitmap White(int width, int height)
+        /// <summary>
+        /// A white bitmap with the given rectangles black.
+        /// </summary>
+        static Bitmap White(int width, int height, params Rectangle[] black)
         {
             var bitmap = new Bitmap(width, height);
             using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
                 graphics.Clear(Color.White);
+                foreach (Rectangle rectangle in black)
+                    graphics.FillRectangle(Brushes.Black, rectangle);
+            }
             return bitmap;
         }
 
@@ -132,11 +139,7 @@ namespace Tests
         [Fact]
         public void ABitmapIsSentAsSetupRowsAndPaperHandling()
         {
-            Bitmap bitmap = White(639, 40);
-            using (Graphics graphics = Graphics.FromImage(bitmap))
-                graphics.FillRectangle(Brushes.Black, 160, 10, 160, 10);
-
-            byte[] received = Print(bitmap);
+            byte[] received = Print(White(639, 40, new Rectangle(160, 10, 160, 10)));
             byte[] rows = received.Skip(DefaultSetup.Length).Take(received.Length - DefaultSetup.Length - DefaultPaperHandling.Length).ToArray();
             // 10 blank rows fed, then one stream: the bar's row (left margin 20, 20 times 0xFF)
             // repeated 9 times; the blank rows at the end are not fed.
@@ -162,14 +165,9 @@ namespace Tests
         [Fact]
         public void FullStreamsGoOnWithTheRowThatDidNotFit()
         {
-            Bitmap bitmap = White(639, 120);
             // Rows 1 to 99 have a bar of 4 black bytes, each at another place than the row before:
             // more than one stream holds.
-            using (Graphics graphics = Graphics.FromImage(bitmap))
-                for (int y = 1; y < 100; y++)
-                    graphics.FillRectangle(Brushes.Black, 8 * (y % 40 + 1), y, 32, 1);
-
-            byte[] received = Print(bitmap);
+            byte[] received = Print(White(639, 120, Enumerable.Range(1, 99).Select(y => new Rectangle(8 * (y % 40 + 1), y, 32, 1)).ToArray()));
             // Each row's bar is one run of 0xFF.
             Assert.Equal(99, received.Count(b => b == 0xFF));
         }
@@ -177,11 +175,7 @@ namespace Tests
         [Fact]
         public void ARowWhoseWidthIsNoMultipleOfEightKeepsItsLastPixels()
         {
-            Bitmap bitmap = White(100, 4);
-            using (Graphics graphics = Graphics.FromImage(bitmap))
-                graphics.FillRectangle(Brushes.Black, 96, 0, 4, 4);
-
-            byte[] received = Print(bitmap);
+            byte[] received = Print(White(100, 4, new Rectangle(96, 0, 4, 4)));
             Assert.Contains((byte)0xF0, received);
         }
     }
