@@ -66,6 +66,15 @@ namespace Tests
             return received;
         }
 
+        /// <summary>
+        /// Prints the bitmap and returns the bytes between the setup and the paper handling.
+        /// </summary>
+        static byte[] Rows(Bitmap bitmap)
+        {
+            byte[] received = Print(bitmap);
+            return received.Skip(DefaultSetup.Length).Take(received.Length - DefaultSetup.Length - DefaultPaperHandling.Length).ToArray();
+        }
+
         [Fact]
         public void TheStatusIsThePrintersStatusByte()
         {
@@ -139,8 +148,7 @@ namespace Tests
         [Fact]
         public void ABitmapIsSentAsSetupRowsAndPaperHandling()
         {
-            byte[] received = Print(White(639, 40, new Rectangle(160, 10, 160, 10)));
-            byte[] rows = received.Skip(DefaultSetup.Length).Take(received.Length - DefaultSetup.Length - DefaultPaperHandling.Length).ToArray();
+            byte[] rows = Rows(White(639, 40, new Rectangle(160, 10, 160, 10)));
             // 10 blank rows fed, then one stream: the bar's row (left margin 20, 20 times 0xFF)
             // repeated 9 times; the blank rows at the end are not fed.
             Assert.Equal(new byte[] { 0x1B, 0x4A, 10, 0x1B, 0x53, 5, 20, 20, 0xFF, 1, 9 }, rows);
@@ -170,6 +178,28 @@ namespace Tests
             byte[] received = Print(White(639, 120, Enumerable.Range(1, 99).Select(y => new Rectangle(8 * (y % 40 + 1), y, 32, 1)).ToArray()));
             // Each row's bar is one run of 0xFF.
             Assert.Equal(99, received.Count(b => b == 0xFF));
+        }
+
+        [Fact]
+        public void AStreamStillOpenAtTheLastRowIsSent()
+        {
+            // Row 0: margin 1, a run of 4 times 0xFF; a zero byte, then row 1: margin 10, the same.
+            Assert.Equal(new byte[] { 0x1B, 0x53, 7, 1, 4, 0xFF, 0, 10, 4, 0xFF },
+                Rows(White(639, 2, new Rectangle(8, 0, 32, 1), new Rectangle(80, 1, 32, 1))));
+        }
+
+        [Fact]
+        public void ANewStreamsFirstLineIsNotPatchedForTheLineOfTheStreamBefore()
+        {
+            // Row 0 ends in literal bytes (0x80: to the end of the line), row 1 is fed; row 2 ends
+            // in a run, so its header stays when row 3 follows it in the same stream.
+            Assert.Equal(new byte[]
+            {
+                0x1B, 0x53, 6, 1, 6, 0xFF, 0x80, 0, 0xFF,
+                0x1B, 0x4A, 1,
+                0x1B, 0x53, 9, 1, 0x81, 0x7F, 4, 0xFF, 0, 12, 4, 0xFF,
+            }, Rows(White(639, 5, new Rectangle(8, 0, 48, 1), new Rectangle(64, 0, 8, 1),
+                new Rectangle(9, 2, 39, 1), new Rectangle(96, 3, 32, 1))));
         }
 
         [Fact]

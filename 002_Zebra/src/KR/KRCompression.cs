@@ -166,12 +166,12 @@ namespace Zebra.KR
 					Array.Copy(typLines[lngLineIndex].bytCompressedData, 0, bytOutput, lngOutputEndAddr + 1, typLines[lngLineIndex].intCompressedSize);
 				}
 
-				// A line ending in literals is remembered, so that a later line in the same stream
-				// can patch its last literal header.
+				// The line is remembered, and where it ends in literals its last literal header too,
+				// so that a later line in the same stream can patch that header.
+				lngLastRLELineIndex = lngLineIndex;
 				if (typLines[lngLineIndex].intRLEFlatModeMarker != NO_FLAT_INSTREAM) /// we're flat mode, set up to do end of stream optimization; don't allow any more lines into stream
 				{
 					lngPreviousFlatModePointer = lngOutputEndAddr + 1 + typLines[lngLineIndex].intRLEFlatModeMarker;
-					lngLastRLELineIndex = lngLineIndex;	
 					// this low level routine is only used to stream flat mode to the printer
 				}
 			}
@@ -274,9 +274,9 @@ namespace Zebra.KR
 										if (typLines[lngLineIndex].intRLEFlatModeMarker != NO_FLAT_INSTREAM)
 										{
 											lngPreviousFlatModePointer = lngOutputEndAddr + 1 + typLines[lngLineIndex].intRLEFlatModeMarker;
-											lngLastRLELineIndex = lngLineIndex;
 										}
 									}
+									lngLastRLELineIndex = lngLineIndex;
 									lngOutputEndAddr = lngOutputEndAddr + typLines[lngLineIndex].intCompressedSize + 1;
 									intStreamSizeSoFar += (byte)(typLines[lngLineIndex].intCompressedSize + 1);
 								}						
@@ -598,7 +598,14 @@ namespace Zebra.KR
 						break;
 				}
 			}
-			
+
+			// A stream still open after the last row is written like the ones the loop closes.
+			if (enuStreamState == StreamState.ssInStream && enuSizeState == SizeState.rsBuildBuffer && intStreamSizeSoFar != 0)
+			{
+				bytOutput[lngStreamLenPtrAddr] = intStreamSizeSoFar;
+
+				PrinterToPrintTo.Write(bytOutput, intStreamSizeSoFar + 3);
+			}
 			
 			// Advances the build state, so a later call with rsComplete writes no bytes.
 			if (enuSizeState == SizeState.rsBuffCalc)
