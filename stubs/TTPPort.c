@@ -9,6 +9,8 @@
  *                 answer-07 the firmware version (two bytes), answer-01 the module info,
  *                 answer-63 the configuration XML
  *   status        its first byte is the printer status (0 where there is no such file)
+ *   chunk         its first byte is the most bytes that one read returns (all where there is no
+ *                 such file), as a port where the answer comes in pieces
  * The answer to the last query stays pending across a close and an open of the port.
  */
 #include <stdio.h>
@@ -33,6 +35,22 @@ static struct port *lookup(int h)
     if (h < 0 || h >= MAX_PORTS || !ports[h].open)
         return NULL;
     return &ports[h];
+}
+
+/* the first byte of the file name in the printer's folder, -1 where there is none */
+static int first_byte(const struct port *p, const char *name)
+{
+    char path[4200];
+    FILE *f;
+    int c;
+
+    snprintf(path, sizeof path, "%s/%s", p->dir, name);
+    f = fopen(path, "rb");
+    if (f == NULL)
+        return -1;
+    c = fgetc(f);
+    fclose(f);
+    return c == EOF ? -1 : c;
 }
 
 int PrinterOpen(const char *sPort)
@@ -113,6 +131,8 @@ int PrinterRead(int h, unsigned char *lpBuffer, int nNumberOfBytesToRead, int *l
         return 0;
     if (p->query < 0 || nNumberOfBytesToRead <= 0)
         return 1;
+    if (first_byte(p, "chunk") > 0 && nNumberOfBytesToRead > first_byte(p, "chunk"))
+        nNumberOfBytesToRead = first_byte(p, "chunk");
     snprintf(path, sizeof path, "%s/answer-%02x", p->dir, p->query);
     f = fopen(path, "rb");
     if (f == NULL)
@@ -136,20 +156,11 @@ void PrinterClose(int h)
 int GetPrinterStatus(int hPrinter, unsigned char *status)
 {
     struct port *p = lookup(hPrinter);
-    char path[4200];
-    FILE *f;
     int c;
 
     if (p == NULL || status == NULL)
         return 0;
-    snprintf(path, sizeof path, "%s/status", p->dir);
-    *status = 0;
-    f = fopen(path, "rb");
-    if (f != NULL) {
-        c = fgetc(f);
-        if (c != EOF)
-            *status = (unsigned char)c;
-        fclose(f);
-    }
+    c = first_byte(p, "status");
+    *status = c < 0 ? 0 : (unsigned char)c;
     return 1;
 }

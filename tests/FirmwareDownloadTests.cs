@@ -77,6 +77,8 @@ namespace Tests
         public void TheCommandLineLoadsUnattendedAndLeavesTheLog()
         {
             var printer = new StandInPrinter("LPT3:");
+            // The printer answers a byte at a time.
+            File.WriteAllBytes(Path.Combine(printer.Folder, "chunk"), new byte[] { 1 });
             File.Delete("TTP2030Firmware.log");
 
             typeof(FWDownload.FWDownload).Assembly.EntryPoint.Invoke(null,
@@ -103,10 +105,21 @@ namespace Tests
         }
 
         [Fact]
+        public void TheLoadRefusesAFileWithoutATagHeader()
+        {
+            var printer = new StandInPrinter("LPT4:");
+            File.WriteAllText("notes.bin", "no firmware, a text");
+
+            Assert.Equal("", new KRFirmwareLoader(printer.Port).LoadFirmwareToPrinter(printer.Port, Path.GetFullPath("notes.bin"), "refused"));
+            Assert.Empty(printer.Received);
+        }
+
+        [Fact]
         public void TheLoadSendsTheFileToAPrinterOfAnotherVersion()
         {
             var printer = new StandInPrinter("LPT4:");
-            string file = FirmwareFile("TTP 20x0", "APP", "413");
+            // The file's version text holds the printer's, 412.
+            string file = FirmwareFile("TTP 20x0", "APP", "4120");
 
             // Waits 70 s for the printer to burn the firmware.
             string version = new KRFirmwareLoader(printer.Port).LoadFirmwareToPrinter(printer.Port, file, "sent");

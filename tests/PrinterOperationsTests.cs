@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -200,6 +201,29 @@ namespace Tests
                 0x1B, 0x53, 9, 1, 0x81, 0x7F, 4, 0xFF, 0, 12, 4, 0xFF,
             }, Rows(White(639, 5, new Rectangle(8, 0, 48, 1), new Rectangle(64, 0, 8, 1),
                 new Rectangle(9, 2, 39, 1), new Rectangle(96, 3, 32, 1))));
+        }
+
+        [Fact]
+        public void ALineThatEndsALongLiteralTailsStreamOpensTheNextStreamOnce()
+        {
+            // Row 0: margin 1, a run of 4 times 0xFF, then 128 literal bytes 00 FF ...: too many to
+            // count in the header, so row 1 (margin 10, a run) goes into a stream of its own.
+            byte[] rows = Rows(White(1064, 2, Enumerable.Range(0, 64).Select(k => new Rectangle(48 + 16 * k, 0, 8, 1))
+                .Concat(new[] { new Rectangle(8, 0, 32, 1), new Rectangle(80, 1, 32, 1) }).ToArray()));
+            Assert.Equal(new byte[] { 0x1B, 0x53, 132, 1, 4, 0xFF, 0x80, 0, 0xFF }, rows.Take(9));
+            Assert.Equal(new byte[] { 0x1B, 0x53, 3, 10, 4, 0xFF }, rows.Skip(3 + 132));
+        }
+
+        [Fact]
+        public void ARepeatThatDoesNotFitSendsTheFullStreamFirst()
+        {
+            // Row 0 compresses to 5 bytes, rows 1 to 62 (a run, at two places in turn) to 2: the
+            // stream holds 254 bytes. Row 63 repeats row 62 in a stream of its own.
+            var black = new List<Rectangle> { new Rectangle(8, 0, 32, 1), new Rectangle(48, 0, 1, 1), new Rectangle(55, 0, 1, 1) };
+            black.AddRange(Enumerable.Range(1, 63).Select(y => new Rectangle(8 * (2 + Math.Min(y, 62) % 2), y, 32, 1)));
+            byte[] rows = Rows(White(639, 64, black.ToArray()));
+            Assert.Equal(new byte[] { 0x1B, 0x53, 254, 1, 4, 0xFF, 0x82, 0, 0x81 }, rows.Take(9));
+            Assert.Equal(new byte[] { 0x1B, 0x53, 3, 0, 1, 1 }, rows.Skip(3 + 254));
         }
 
         [Fact]

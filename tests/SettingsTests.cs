@@ -38,8 +38,9 @@ namespace Tests
 
             settings.UpdateAndSave(KRSettings.Speed, 52);
             settings.UpdateAndSave(KRSettings.PresenterLoopLength, "420");
-            settings.Update(KRSettings.PresenterTimeout, "300");
+            settings.UpdateAndSave(KRSettings.PresenterTimeout, "300");
             settings.UpdateAndSave(KRSettings.PresenterMode, "1");
+            Assert.Equal("300", settings.GetSetting(KRSettings.PresenterTimeout).Value());
 
             var again = new KRSettings();
             Assert.Equal("52", again.GetSetting(KRSettings.Speed).Value());
@@ -47,6 +48,12 @@ namespace Tests
             Assert.Equal("416", again.GetSetting(KRSettings.PresenterLoopLength).Value());
             Assert.Equal("1", again.GetSetting(KRSettings.PresenterMode).Value());
             Assert.Equal("300", again.GetSetting(KRSettings.PresenterTimeout).Value());
+
+            again.UpdateAndSave(KRSettings.PresenterTimeout, 250);
+            again.UpdateAndSave(KRSettings.PresenterMode, 0);
+            var third = new KRSettings();
+            Assert.Equal("0", third.GetSetting(KRSettings.PresenterMode).Value());
+            Assert.Equal("250", third.GetSetting(KRSettings.PresenterTimeout).Value());
         }
 
         [Fact]

@@ -56,6 +56,7 @@ namespace FWDownload
                     if (value.IndexOf("LPT", 0) != -1)
                         printerPort.Items.Add(value);
                 }
+                ports.Close();
                 // Matches only the exact text "LPT1:" with the colon. Otherwise a "No Printer"
                 // entry is added, and since it contains no "LPT" the download handlers reject it.
                 int index = printerPort.Items.IndexOf("LPT1:");

@@ -14,7 +14,7 @@ namespace Zebra.Drawing
 
 		/// <summary>
 		/// Creates a rotated font through the Windows CE coredll entry points. The caller owns the
-		/// returned handle, and the LocalAlloc block is never freed here.
+		/// returned handle. The LocalAlloc block is freed once the font is made.
 		/// </summary>
 		public static IntPtr Create( string strFace, int iSize, int degrees, int textWidth, IntPtr hdc ) 
 		{
@@ -43,9 +43,9 @@ namespace Zebra.Drawing
 			logFont.lfPitchAndFamily = 0;
 
 			int bytesForStructure = Marshal.SizeOf( logFont );
-			// Extra bytes are reserved past the structure for the face name. The zero-fill flag
-			// (64) keeps the name terminated when it is shorter than the space.
-			int nBytes = bytesForStructure + LF_FACESIZE;
+			// The face name follows the structure as LF_FACESIZE UTF-16 chars. The zero-fill flag
+			// (64) keeps the name terminated, as at most LF_FACESIZE - 1 chars are copied.
+			int nBytes = bytesForStructure + LF_FACESIZE * 2;
 			IntPtr hLogFont = NativeHeap.LocalAlloc( 64, nBytes);
 
 			if( hLogFont == IntPtr.Zero)
@@ -55,11 +55,12 @@ namespace Zebra.Drawing
 
 			IntPtr hFaceName = hLogFont + bytesForStructure;
 			char[] faces = strFace.ToCharArray();
-			int length = strFace.Length;
-			// Copies exactly strFace.Length chars with no length check.
+			int length = Math.Min( strFace.Length, LF_FACESIZE - 1 );
 			Marshal.Copy( faces, 0, hFaceName, length );
 		
-			return GdiFont.CreateFontIndirect( hLogFont );
+			IntPtr hFont = GdiFont.CreateFontIndirect( hLogFont );
+			NativeHeap.LocalFree( hLogFont );
+			return hFont;
 		}
 	}
 }

@@ -136,9 +136,13 @@ namespace Zebra.Drawing
 
     // The DEVMODE structure contains information about the initialization and environment 
     // of a printer or a display device.
-    [StructLayout(LayoutKind.Sequential)]
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct DEVMODE
     {
+        // The device's name, 32 chars.
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+        public string dmDeviceName;
+
         // Specific to the version of DEVMODE
         public Int16  dmSpecVersion;
 
@@ -177,6 +181,10 @@ namespace Zebra.Drawing
         public Int16 dmYResolution; // printer only
         public Int16 dmTTOption;    // printer only
         public Int16 dmCollate; 	// printer only
+
+        // The form's name, 32 chars.
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+        public string dmFormName;
 
         // The logical number of pixels per inch.
         public Int16 dmLogPixels; 
@@ -233,10 +241,10 @@ namespace Zebra.Drawing
     }
 
     /// <summary>
-    /// tmFirstChar to tmBreakChar are single bytes, so this layout matches the native form with
-    /// 1-byte characters. Keep the field order exactly as declared.
+    /// tmFirstChar to tmBreakChar are chars, two bytes each as in the Unicode form that
+    /// GetTextMetrics fills. Keep the field order exactly as declared.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential)]
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct TEXTMETRIC
     {
         /** A structure that contains information about a physical font
@@ -295,10 +303,10 @@ Indicates information about the swiss font style.
         public Int32 tmOverhang;
         public Int32 tmDigitizedAspectX;
         public Int32 tmDigitizedAspectY;
-        public byte tmFirstChar;
-        public byte tmLastChar;
-        public byte tmDefaultChar;
-        public byte tmBreakChar;
+        public char tmFirstChar;
+        public char tmLastChar;
+        public char tmDefaultChar;
+        public char tmBreakChar;
         public byte tmItalic;
         public byte tmUnderlined;
         public byte tmStruckOut;

@@ -237,7 +237,7 @@ namespace Zebra.KR
 										// When the previous line ended in fewer than 127 literal
 										// bytes, its last literal header is rewritten to include
 										// the following bytes of the new line. Otherwise the
-										// stream is closed first.
+										// stream is closed, and the line opens the next one.
 										if ((typLines[lngLastRLELineIndex].intCompressedSize - typLines[lngLastRLELineIndex].intRLEFlatModeMarker) < 127)   /// do we have fewer than 127 RLE bytes? we can't compress
 										{
 											if (enuSizeState == SizeState.rsBuildBuffer && lngPreviousFlatModePointer < lngOutBuffSize)
@@ -246,6 +246,7 @@ namespace Zebra.KR
 										else
 										{
 											PurgeStream();
+											break;
 										}
 									}
 
@@ -538,9 +539,12 @@ namespace Zebra.KR
 							/// will we overflow the buffer with the repeat, we need to start a new RLE stream
 							if ((intStreamSizeSoFar + 2 + (2*(lngRepeatCounter / 255))) > intMaxStreamSize)
 							{
+								// The full stream is sent, and the new one starts the buffer.
 								if (enuSizeState == SizeState.rsBuildBuffer)
 								{
 									bytOutput[lngStreamLenPtrAddr] = intStreamSizeSoFar;
+									PrinterToPrintTo.Write(bytOutput, intStreamSizeSoFar + 3);
+									lngOutputEndAddr = 0;
 									Array.Copy(bytCompLine, 0, bytOutput, lngOutputEndAddr, 2);
 								}
 								lngOutputEndAddr += 3;

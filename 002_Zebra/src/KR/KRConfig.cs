@@ -332,6 +332,13 @@ namespace Zebra.KR
 				{
 					throw (ex);
 				}
+				finally
+				{
+					if (m_port.IsOpen())
+					{
+						Close();
+					}
+				}
 			}
 			else
 			{
@@ -982,7 +989,8 @@ namespace Zebra.KR
 
 				// The HBITMAP from GetHbitmap is selected into the memory DC only long enough for
 				// BitBlt to copy it.
-				GdiGraphics.SelectObject(hSBmpCompatibleDC, zebraHeadBMP.GetHbitmap());
+				IntPtr hZebraHead = zebraHeadBMP.GetHbitmap();
+				GdiGraphics.SelectObject(hSBmpCompatibleDC, hZebraHead);
 				BitBlt(hdc,
 					   ((xTextRight + xLeftMargin) / 2) - (zebraHeadBMP.Width / 2),
 					   yText,
@@ -994,6 +1002,9 @@ namespace Zebra.KR
 				yText = yText + zebraHeadBMP.Height;
 				yText = yText + cyLineHeight;
 				WinIO.DeleteDC(hSBmpCompatibleDC);
+				GdiGraphics.DeleteObject(hZebraHead);
+				zebraHeadBMP.Dispose();
+				imgStream.Dispose();
 
 				// Corporation line
 				GdiGraphics.ExtTextOut(hdc, (xTextRight + xLeftMargin) / 2, yText, 0, IntPtr.Zero,
@@ -1017,14 +1028,15 @@ namespace Zebra.KR
 
 				//param label
 				hfont = GdiFont.Create("Tahoma", 9, 0, FW_EXTRABOLD, hdc);
-				hfontOriginal = GdiGraphics.SelectObject(hdc, hfont);
+				// The font it replaces was made here, so it is deleted.
+				GdiGraphics.DeleteObject(GdiGraphics.SelectObject(hdc, hfont));
 				SetTextAlign(hdc, TA_LEFT);
 				GdiGraphics.ExtTextOut(hdc, 30, yText, 0, IntPtr.Zero,
 							  "Parameters (Default Tray):", "Parameters (Default Tray):".Length, IntPtr.Zero);
 				yText = yText + cyLineHeight;
 
 				hfont = GdiFont.Create("Tahoma", 9, 0, FW_DONTCARE, hdc);
-				hfontOriginal = GdiGraphics.SelectObject(hdc, hfont);
+				GdiGraphics.DeleteObject(GdiGraphics.SelectObject(hdc, hfont));
 
 				// name/value labels
 				setNameAndValueTextWithNewLineOnDC("Name", "Value", ref yText, hdc);
@@ -1173,7 +1185,8 @@ namespace Zebra.KR
 				// Create a bitmap from the stream
 				Bitmap krLogoBMP = new Bitmap(imgStream);
 
-				GdiGraphics.SelectObject(hSBmpCompatibleDC, krLogoBMP.GetHbitmap());
+				IntPtr hKrLogo = krLogoBMP.GetHbitmap();
+				GdiGraphics.SelectObject(hSBmpCompatibleDC, hKrLogo);
 				BitBlt(hdc,
 					   ((xTextRight + xLeftMargin) / 2) - (krLogoBMP.Width / 2),
 					   yText,
@@ -1183,11 +1196,16 @@ namespace Zebra.KR
 					   0, 0, (Int32)SRCCOPY);
 				yText = yText + krLogoBMP.Height;
 				WinIO.DeleteDC(hSBmpCompatibleDC);
+				GdiGraphics.DeleteObject(hKrLogo);
+				krLogoBMP.Dispose();
+				imgStream.Dispose();
 
 				yText = yText + cyLineHeight;
 				GdiGraphics.ExtTextOut(hdc, (xTextRight + xLeftMargin) / 2, yText, 0,
 					 IntPtr.Zero, "Configuration Page Complete", "Configuration Page Complete".Length,
 					 IntPtr.Zero);
+				// The caller's font goes back, and the last font made here is deleted.
+				GdiGraphics.DeleteObject(GdiGraphics.SelectObject(hdc, hfontOriginal));
 
 			}
 			finally

@@ -60,6 +60,9 @@ namespace Zebra.KR
 
         private Printer PrinterToPrintTo;
 
+        // One generator for all rows, so that rows diffused in the same tick get other noise.
+        private Random LRND = new Random();
+
         public KRDrawBitmap(Printer Printer) : base(Printer) 
         {
             fontToDrawWith = selectedfontToDrawWith;
@@ -102,6 +105,8 @@ namespace Zebra.KR
             ConfigGraphic.Clear(Color.White); 
             drawingArea = new Rectangle(xLeftMargin, 0 , bitmapWidthInPixel - xLeftMargin, bitmapHeightInPixel);
             StringFormat stringFormat = new StringFormat();
+            // The brush is disposed at the end of the page, so each page draws with a new one.
+            drawingBrush = new SolidBrush(Color.Black);
             try 
             {   
                 drawingString = "KR203 Kiosk Printer";
@@ -132,6 +137,8 @@ namespace Zebra.KR
                 drawingArea.X = xLeftMargin;
                 drawingArea.Y += bitmap.Height + cyLineHeight;  
                 drawingArea.Width = bitmapWidthInPixel - xLeftMargin;
+                bitmap.Dispose();
+                s.Dispose();
 
                 drawingArea.Height = bitmapHeightInPixel;
                 drawingString = "Manufacturer: " + "ZEBRA";
@@ -233,6 +240,8 @@ namespace Zebra.KR
                 drawingArea.X = xLeftMargin;
                 drawingArea.Y += bitmap.Height + cyLineHeight;  
                 drawingArea.Width = bitmapWidthInPixel - xLeftMargin;
+                bitmap.Dispose();
+                s.Dispose();
 
                 //Draw Close Parameters
                 drawingArea.Height = bitmapHeightInPixel;
@@ -311,9 +320,6 @@ namespace Zebra.KR
             // 1+h corresponds to pixel h.
             Int16[] NewError = new Int16[bitmapWidthInPixel + 2];
             Byte[] newRow = new Byte[WidthOfRasterAreaInBytes];
-
-            // A new generator is created for every row.
-            Random LRND = new Random();
 
             Int16[] pGK21 = new Int16[bitmapWidthInPixel];
             newRow = SetByteArrayToZero(WidthOfRasterAreaInBytes);
@@ -451,6 +457,7 @@ namespace Zebra.KR
                 // Stops at the first row the analyzer rejects and returns 1.
                 if(!Diffuse(rOneLine, ref pEK, iDotK))
                 {
+                    bitmapToPrint.UnlockBits(bmpData);
                     return 1; //error out
                 }
                 iRow++;

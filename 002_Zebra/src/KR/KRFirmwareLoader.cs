@@ -48,8 +48,9 @@ namespace Zebra.KR
 
         /// <summary>
         /// Scans the image for the header that starts at "tagFIL" and ends 10 bytes after the ':'
-        /// that follows "ART". It returns the text between the ':' after the tag name and the next
-        /// ';'. It returns null only for an unknown tag or when no "ART" marker is found.
+        /// that follows "ART", or at the end of the file. It returns the text between the ':' after
+        /// the tag name and the next ';', and "" when the tag is not in the header. It returns null
+        /// only for an unknown tag or when no "ART" marker is found.
         /// </summary>
         private string GetTagData(TagFileSystem tag, ref  byte[] bytFile, int fileSize)
         {
@@ -95,7 +96,8 @@ namespace Zebra.KR
 
             // find start and end of all Tags
             i = 0;
-            while (i < fileSize)
+            // The tests below read up to 5 bytes past i, so the scan stops before the end.
+            while (i + 5 < fileSize)
             {
                 // Start of Tag
                 if ((bytFile[i] == (byte)'t') && (bytFile[i + 1] == (byte)'a') && (bytFile[i + 2] == (byte)'g'))
@@ -118,11 +120,11 @@ namespace Zebra.KR
                     {
                         i++;
                     }
-                    while (bytFile[i] != ':');
+                    while (i + 1 < fileSize && bytFile[i] != ':');
 
                     // The window ends 10 bytes past ART's ':', which leaves room for the ART
-                    // value.
-                    k = i + 10;
+                    // value, or at the last byte of the file.
+                    k = Math.Min(i + 10, fileSize - 1);
 
                     // The window length is k - j + 1 bytes, capped at 254. Example: j = 100 and
                     // ':' at 300 give k = 310 and a length of 211. With ':' at 400 the length
@@ -176,6 +178,8 @@ namespace Zebra.KR
                     {
                         logger.Append("Error: GetTagData: Tag " + TagName + " not found\r\n");
                     }
+                    // The tag is not in the header, so the window text is no value of it.
+                    strUTF = "";
                 }
 
                 i++;
@@ -211,7 +215,7 @@ namespace Zebra.KR
         /// <summary>
         /// Sends the version query and retries once when the first reply is empty. The result is
         /// the two reply bytes written as decimal text and joined, e.g. bytes 4 and 12 give "412".
-        /// This method does not call Open or Close itself.
+        /// The port is open from the query to the reply.
         /// </summary>
         private string GetFirmwareVersion()
         {
@@ -222,7 +226,11 @@ namespace Zebra.KR
 
             if (PortName.Length != 0)
             {
-                logger.Append("GetFirmwareVersion Open port: " + PortName + "\r\n");
+                // open com port
+                if (Open())
+                {
+                    logger.Append("GetFirmwareVersion Open port: " + PortName + "\r\n");
+                }
 
                 if (WriteToPrinter(getVersionCmd, getVersionCmd.Length))
                 {
@@ -241,7 +249,11 @@ namespace Zebra.KR
                     logger.Append("Error: Write status command failed!\r\n");
                 }
 
-                logger.Append("GetFirmwareVersion Close port: " + PortName + "\r\n");
+                // Close Com port
+                if (Close())
+                {
+                    logger.Append("GetFirmwareVersion Close port: " + PortName + "\r\n");
+                }
             }
             else
             {
@@ -511,11 +523,8 @@ namespace Zebra.KR
 
                         logger.Append("Printer Firmware version: " + strPrinterFirmware + "\r\n");
 
-                        // The image is sent only when the file version text does not contain the
-                        // printer's. Example: file "412" and printer "41" counts as a match and
-                        // nothing is sent. An empty printer reply is contained in any text, so it
-                        // also skips the download.
-                        if (strFirmware.Contains(strPrinterFirmware) == false)
+                        // The image is sent only when the file version differs from the printer's.
+                        if (strFirmware.Equals(strPrinterFirmware) == false)
                         {
                             SendFWToPrinter(ref fileData, fileLength);
                         

@@ -187,12 +187,15 @@ namespace Zebra.KR
             RegistryKey parentKey = null;
             try
             {
-                // OpenSubKey returns null for a missing key, and GetValue is then called on it.
+                // OpenSubKey returns null for a missing key, which reads as false.
                 // The initial 74565 is always overwritten or never returned.
                 parentKey = Registry.LocalMachine.OpenSubKey("Printers\\" + m_strRegKey + "\\Settings\\" + "RegKeyFlush", false);
-                iRegKeyFlush = Convert.ToInt32(parentKey.GetValue("Value").ToString());
-                // Any non-zero integer reads as true.
-                result = Convert.ToBoolean(iRegKeyFlush);
+                if (null != parentKey)
+                {
+                    iRegKeyFlush = Convert.ToInt32(parentKey.GetValue("Value").ToString());
+                    // Any non-zero integer reads as true.
+                    result = Convert.ToBoolean(iRegKeyFlush);
+                }
             }
             finally
             {
@@ -351,11 +354,18 @@ namespace Zebra.KR
                 {
                     KRSetting tempSetting = (KRSetting)m_settings[PresenterTimeout];
                     // Registry value = mode * 100 + timeout / 10. Mode 1 with timeout 300 stores
-                    // 130, and timeouts below 10 store as 0.
+                    // 130, and timeouts below 10 store as 0. The map keeps the timeout itself.
                     int iTempValue = Convert.ToInt32(value) * 100 + Convert.ToInt32(tempSetting.Value()) / 10;
 
-                    tempSetting.SetValue(iTempValue.ToString());
-                    SetRegKey(tempSetting.Setting(), tempSetting.Value());
+                    SetRegKey(tempSetting.Setting(), iTempValue.ToString());
+                }
+                else if (setting.CompareTo(PresenterTimeout) == 0)
+                {
+                    // Packed with the mode in the same way.
+                    KRSetting modeSetting = (KRSetting)m_settings[PresenterMode];
+                    int iTempValue = Convert.ToInt32(modeSetting.Value()) * 100 + Convert.ToInt32(value) / 10;
+
+                    SetRegKey(setting, iTempValue.ToString());
                 }
                 else
                 {
@@ -396,6 +406,19 @@ namespace Zebra.KR
                 {
                     int presentLoopLength = GetPresentLoopLength(value);
                     SetRegKey(setting, Convert.ToString(presentLoopLength));
+                }
+                else if (setting.CompareTo(PresenterMode) == 0)
+                {
+                    // Same packing into PresenterTimeout as the string overload.
+                    KRSetting tempSetting = (KRSetting)m_settings[PresenterTimeout];
+                    int iTempValue = value * 100 + Convert.ToInt32(tempSetting.Value()) / 10;
+                    SetRegKey(tempSetting.Setting(), Convert.ToString(iTempValue));
+                }
+                else if (setting.CompareTo(PresenterTimeout) == 0)
+                {
+                    KRSetting modeSetting = (KRSetting)m_settings[PresenterMode];
+                    int iTempValue = Convert.ToInt32(modeSetting.Value()) * 100 + value / 10;
+                    SetRegKey(setting, Convert.ToString(iTempValue));
                 }
                 else
                 {
@@ -552,6 +575,11 @@ namespace Zebra.KR
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (null != parentKey)
+                    parentKey.Close();
             }
 
             // Values are in registry units. Speed 19 loads as 150, loop length 13 as 416, and
@@ -716,7 +744,7 @@ namespace Zebra.KR
             RegistryKey oRk = Rk.OpenSubKey("Printers\\Ports");
             if (null != oRk)
             {
-                PortCount = Rk.SubKeyCount;
+                PortCount = oRk.ValueCount;
                 if (Convert.ToBoolean(PortCount))
                 {
                     String[] names = oRk.GetValueNames();
@@ -727,6 +755,7 @@ namespace Zebra.KR
                     //Remove extraneous comma at EOL...
                     values = values.Remove(values.Length - 1, 1);
                 }
+                oRk.Close();
             }
             // With no Ports key this returns one empty string, not an empty array.
             return values.Split(',');

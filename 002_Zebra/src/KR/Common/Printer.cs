@@ -61,12 +61,14 @@ namespace Zebra.KR.Common
                 {
                     bytesRead = Read(ref tempvalue);
 
+                    // Returns true only when the printer answered. Otherwise value keeps what the
+                    // caller passed in.
                     if (bytesRead > 0)
+                    {
                         value = (byte[])tempvalue.Clone();
+                        reval = true;
+                    }
                 }
-                // Returns true whenever no exception escapes, even if the write failed or nothing
-                // came back. value then keeps what the caller passed in.
-                reval = true;
             }
             catch { }
 
@@ -93,20 +95,18 @@ namespace Zebra.KR.Common
         {
             int iBytesRead = 0;
             int tBytesRead = 0;
-            string tStr = new string('0', 1024);
+            byte[] tBuffer = new byte[1024];
 
             try
             {
                 do
                 {
-                    if (PrinterRead(m_hPrinter, tStr, 1024, ref iBytesRead) && iBytesRead != 0)
+                    if (PrinterRead(m_hPrinter, tBuffer, 1024, ref iBytesRead) && iBytesRead != 0)
                     {
-                        tStr.Substring(0, Convert.ToInt32(Math.Ceiling(Convert.ToDouble(iBytesRead) / 2)));
-
                         // data must have room for every chunk read. Overflowing ends the read
                         // through the catch, and the chunk copied so far is not counted.
                         for (int i = 0; i < iBytesRead; i++)
-                            data[i + tBytesRead] = Convert.ToByte(tStr[i]);
+                            data[i + tBytesRead] = tBuffer[i];
                         tBytesRead += iBytesRead;
                     }
                 }
@@ -122,17 +122,18 @@ namespace Zebra.KR.Common
         public int Read(ref byte[] data, int bytesToRead)
         {
             int iBytesRead = 0;
-            int tBytesRead = bytesToRead;
+            int tBytesRead = 0;
+            byte[] tBuffer = new byte[bytesToRead];
 
             try
             {
                 do
                 {
-
-                    if (PrinterRead(m_hPrinter, data, tBytesRead, ref iBytesRead))
+                    // Each chunk goes after the bytes already read, until bytesToRead have come.
+                    if (tBytesRead < bytesToRead && PrinterRead(m_hPrinter, tBuffer, bytesToRead - tBytesRead, ref iBytesRead))
                     {
-                        if (iBytesRead < tBytesRead)
-                            tBytesRead -= iBytesRead;
+                        Array.Copy(tBuffer, 0, data, tBytesRead, iBytesRead);
+                        tBytesRead += iBytesRead;
                     }
                     else
                     {
@@ -283,8 +284,8 @@ namespace Zebra.KR.Common
         {
             bool reval = false;
 
-            // GetParam returns a copy of its own 1025-byte buffer, or leaves this zero buffer in
-            // place when nothing is read. Either way a success here hands back 1025 bytes.
+            // GetParam succeeds only with a copy of its own 1025-byte buffer, so a success here
+            // hands back 1025 bytes.
             byte[] tempvalues = new byte[1025];
 
             if (GetParam(0x00, ref tempvalues))

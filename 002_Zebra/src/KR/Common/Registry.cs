@@ -84,8 +84,7 @@ namespace Zebra.KR.Common
         /// <returns></returns>
         public static string GetString(RootKey enuRootKey, string strKeyName, string strValueName)
         {
-            // A missing key gives an empty string, never null. A key that exists without the value
-            // still throws from GetValue.
+            // A missing key or value gives an empty string, never null.
             string strRetVal = "";
             string strTemp = GetValue(enuRootKey, strKeyName, strValueName);
             if (strTemp != null)
@@ -168,13 +167,14 @@ namespace Zebra.KR.Common
             registryKey = registryKey.OpenSubKey(keyName);
             if (registryKey != null)
             {
-                // RegistryKey.GetValue returns null when the value name is absent. Calling
-                // ToString on that null throws, and the Ex wrappers turn that into false.
+                // RegistryKey.GetValue returns null when the value name is absent, and this
+                // method then returns null.
                 object strValue = registryKey.GetValue(valueName); 
                 registryKey.Close();
                 // A REG_DWORD value comes back as its decimal text here, which is why GetInt can
                 // parse the result.
-                strRetVal = strValue.ToString();
+                if (strValue != null)
+                    strRetVal = strValue.ToString();
             }
             return strRetVal;
         }
@@ -224,6 +224,7 @@ namespace Zebra.KR.Common
             bool bRetVal = false;
             int strValueSize = strValue.Length;
             RegistryKey rKey = getRegKey(rootKey);
+            RegistryKey regKey = null;
             try
             {
 
@@ -231,12 +232,11 @@ namespace Zebra.KR.Common
                 {
                     // Opened writable. A missing subkey gives null, so the next line throws and
                     // lands in the catch.
-                    RegistryKey regKey = rKey.OpenSubKey(strKeyName, true);
+                    regKey = rKey.OpenSubKey(strKeyName, true);
                     regKey.SetValue(strValueName, strValue, Microsoft.Win32.RegistryValueKind.String); 
                     // Flush forces the write out before true is reported.
                     regKey.Flush();
                     bRetVal = true;
-                    regKey.Close();
                 }
             }
             catch (Exception)
@@ -245,7 +245,9 @@ namespace Zebra.KR.Common
             }
             finally
             {
-                // The root key object is closed on every path, success or failure.
+                // The subkey and the root key object are closed on every path, success or failure.
+                if (regKey != null)
+                    regKey.Close();
                 rKey.Close();
             }
             return bRetVal;
