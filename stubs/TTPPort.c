@@ -124,6 +124,7 @@ int PrinterRead(int h, unsigned char *lpBuffer, int nNumberOfBytesToRead, int *l
     char path[4200];
     FILE *f;
     size_t n = 0;
+    int chunk;
 
     if (lpNumberOfBytesRead != NULL)
         *lpNumberOfBytesRead = 0;
@@ -131,8 +132,9 @@ int PrinterRead(int h, unsigned char *lpBuffer, int nNumberOfBytesToRead, int *l
         return 0;
     if (p->query < 0 || nNumberOfBytesToRead <= 0)
         return 1;
-    if (first_byte(p, "chunk") > 0 && nNumberOfBytesToRead > first_byte(p, "chunk"))
-        nNumberOfBytesToRead = first_byte(p, "chunk");
+    chunk = first_byte(p, "chunk");
+    if (chunk > 0 && nNumberOfBytesToRead > chunk)
+        nNumberOfBytesToRead = chunk;
     snprintf(path, sizeof path, "%s/answer-%02x", p->dir, p->query);
     f = fopen(path, "rb");
     if (f == NULL)
