@@ -350,22 +350,9 @@ namespace Zebra.KR
                     int presentLoopLength = GetPresentLoopLength(Convert.ToInt32(value));
                     SetRegKey(setting, Convert.ToString(presentLoopLength));
                 }
-                else if (setting.CompareTo(PresenterMode) == 0)
+                else if (setting.CompareTo(PresenterMode) == 0 || setting.CompareTo(PresenterTimeout) == 0)
                 {
-                    KRSetting tempSetting = (KRSetting)m_settings[PresenterTimeout];
-                    // Registry value = mode * 100 + timeout / 10. Mode 1 with timeout 300 stores
-                    // 130, and timeouts below 10 store as 0. The map keeps the timeout itself.
-                    int iTempValue = Convert.ToInt32(value) * 100 + Convert.ToInt32(tempSetting.Value()) / 10;
-
-                    SetRegKey(tempSetting.Setting(), iTempValue.ToString());
-                }
-                else if (setting.CompareTo(PresenterTimeout) == 0)
-                {
-                    // Packed with the mode in the same way.
-                    KRSetting modeSetting = (KRSetting)m_settings[PresenterMode];
-                    int iTempValue = Convert.ToInt32(modeSetting.Value()) * 100 + Convert.ToInt32(value) / 10;
-
-                    SetRegKey(setting, iTempValue.ToString());
+                    SetPresenterRegKey();
                 }
                 else
                 {
@@ -407,18 +394,9 @@ namespace Zebra.KR
                     int presentLoopLength = GetPresentLoopLength(value);
                     SetRegKey(setting, Convert.ToString(presentLoopLength));
                 }
-                else if (setting.CompareTo(PresenterMode) == 0)
+                else if (setting.CompareTo(PresenterMode) == 0 || setting.CompareTo(PresenterTimeout) == 0)
                 {
-                    // Same packing into PresenterTimeout as the string overload.
-                    KRSetting tempSetting = (KRSetting)m_settings[PresenterTimeout];
-                    int iTempValue = value * 100 + Convert.ToInt32(tempSetting.Value()) / 10;
-                    SetRegKey(tempSetting.Setting(), Convert.ToString(iTempValue));
-                }
-                else if (setting.CompareTo(PresenterTimeout) == 0)
-                {
-                    KRSetting modeSetting = (KRSetting)m_settings[PresenterMode];
-                    int iTempValue = Convert.ToInt32(modeSetting.Value()) * 100 + value / 10;
-                    SetRegKey(setting, Convert.ToString(iTempValue));
+                    SetPresenterRegKey();
                 }
                 else
                 {
@@ -447,6 +425,19 @@ namespace Zebra.KR
             }
         }
         #endregion
+
+        // ***************************************************************
+        // ***************************************************************
+        private bool SetPresenterRegKey()
+        {
+            // Registry value = mode * 100 + timeout / 10, from the map, which keeps the mode and the
+            // timeout themselves. Mode 1 with timeout 300 stores 130, and timeouts below 10 store
+            // as 0.
+            int iTempValue = Convert.ToInt32(((KRSetting)m_settings[PresenterMode]).Value()) * 100
+                + Convert.ToInt32(((KRSetting)m_settings[PresenterTimeout]).Value()) / 10;
+
+            return SetRegKey(PresenterTimeout, iTempValue.ToString());
+        }
 
         // ***************************************************************
         // ***************************************************************
