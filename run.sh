@@ -27,8 +27,8 @@ if [ "$1" = test ]; then
 fi
 if [ "$1" = example ]; then
     shift
-    dotnet build -v q --nologo "$root/002_Zebra/example"
-    exec mono "$root/002_Zebra/example/bin/Debug/net48/Example.exe" "$@"
+    dotnet build -v q --nologo "$root/Example"
+    exec mono "$root/Example/bin/Debug/net48/Example.exe" "$@"
 fi
-dotnet build -v q --nologo "$root/001_FWDownload/src"
-exec "${x[@]}" mono "$root/001_FWDownload/src/bin/Debug/net48/FWDownload.exe" "$@"
+dotnet build -v q --nologo "$root/FWDownload"
+exec "${x[@]}" mono "$root/FWDownload/bin/Debug/net48/FWDownload.exe" "$@"
