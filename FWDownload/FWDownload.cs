@@ -93,8 +93,8 @@ namespace FWDownload
             // reaches here when /P was given.
             if (PortName.Length != 0)
             {
-                KRFirmwareLoader krLab = new KRFirmwareLoader(PortName);
-                krLab.LoadFirmwareToPrinter(PortName, FirmwareFileName, "TTP2030Firmware");
+                KRFirmwareLoader krLoader = new KRFirmwareLoader(PortName);
+                krLoader.LoadFirmwareToPrinter(PortName, FirmwareFileName, "TTP2030Firmware");
             }
         }
         private void WriteLogFile(string logFileName)
@@ -166,13 +166,13 @@ namespace FWDownload
 				// must stay identical to the one set in InitializeComponent.
 				if(!firmwareName.Text.Equals("no firmware selected"))
 				{
-                    KRFirmwareLoader krLab = new KRFirmwareLoader(PortName);
+                    KRFirmwareLoader krLoader = new KRFirmwareLoader(PortName);
 					downloadInfo.Items.Add("Loading Firmware to Printer.");
                     downloadInfo.Items.Add("This may take 60 seconds.");
                     // Forces the two notices to paint before the long blocking call below.
                     downloadInfo.Update();
 
-                    krResult = krLab.LoadFirmwareToPrinter(PortName, firmwareName.Text, "TTP2030Firmware");
+                    krResult = krLoader.LoadFirmwareToPrinter(PortName, firmwareName.Text, "TTP2030Firmware");
 					downloadInfo.Items.Add("Finished!");
 					downloadInfo.Items.Add("Printer Firmware version " + krResult);
                     downloadInfo.Update();

@@ -16,13 +16,13 @@ namespace Zebra.Drawing
 		/// Creates a rotated font through the Windows CE coredll entry points. The caller owns the
 		/// returned handle. The LocalAlloc block is freed once the font is made.
 		/// </summary>
-		public static IntPtr Create( string strFace, int iSize, int degrees, int textWidth, IntPtr hdc ) 
+		public static IntPtr Create( string strFace, int iSize, int degrees, int weight, IntPtr hdc ) 
 		{
 			//Convert pt size to pixels
-			int pixelsPerSec = GdiGraphics.GetDeviceCaps( hdc, CAPS.LOGPIXELSY );
+			int pixelsPerInch = GdiGraphics.GetDeviceCaps( hdc, CAPS.LOGPIXELSY );
 			// Converts points to pixels at 72 points per inch. For example, 10 pt at 96 dpi gives
 			// 13.33 and then rounds to 13.
-			float pixels = ( iSize * pixelsPerSec ) / 72.0f;
+			float pixels = ( iSize * pixelsPerInch ) / 72.0f;
 			int iHeight = (int)( pixels + 0.5 );
 
 			LOGFONT logFont = new LOGFONT();
@@ -31,8 +31,8 @@ namespace Zebra.Drawing
 			// GDI escapement is in tenths of a degree, so 90 degrees becomes 900.
 			logFont.lfEscapement = degrees * 10;
 			logFont.lfOrientation = 0;
-			// textWidth is passed as the font weight, for example 400 or 700.
-			logFont.lfWeight = textWidth;
+			// The font weight, for example 400 or 700.
+			logFont.lfWeight = weight;
 			logFont.lfItalic = 0;
 			logFont.lfUnderline = 0;
 			logFont.lfStrikeOut = 0;

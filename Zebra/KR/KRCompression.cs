@@ -907,7 +907,7 @@ namespace Zebra.KR
 			long lngTemp = 0;
 			long lngTempPosInBuffer = lngBytesToRegardPerRow;
 			RLEResult enuOutcome = RLEResult.reSuccess;
-			bool lngLineData = false;
+			bool blnLineDone = false;
 			long lngOrigPosOnBitmap;
 
 			do
@@ -921,7 +921,7 @@ namespace Zebra.KR
 						if (typLines[lngLineIndex].intLeftMargin == lngBytesToRegardPerRow)
 						{
 							typLines[lngLineIndex].enuCompressionType = CompressionTypes.ctBlankLine;
-							lngLineData = true;
+							blnLineDone = true;
 						}
 						else
 						{
@@ -947,7 +947,7 @@ namespace Zebra.KR
 						if (lngLineIndex != 0 && lngBytesToRegardPerRow == CompareMemory(bytData, (int)lngTempPosInBuffer, bytData, 0, (int)lngBytesToRegardPerRow))
 						{
 							typLines[lngLineIndex].enuCompressionType = CompressionTypes.ctCopyLine;
-							lngLineData = true;
+							blnLineDone = true;
 						}
 						enuCompState = CompState.csFindBestMethod;
 						break;
@@ -983,10 +983,10 @@ namespace Zebra.KR
 								typLines[lngLineIndex].enuCompressionType = CompressionTypes.ctRegularS;
 							}
 						}
-						lngLineData = true;
+						blnLineDone = true;
 						break;
 				}
-			} while (!lngLineData);
+			} while (!blnLineDone);
 
 			return true;
 		}

@@ -85,7 +85,7 @@ namespace Zebra.KR
 
 		public KRConfig(string port)
 		{
-			m_port.m_hPort = port;
+			m_port.m_sPort = port;
 		}
 
 		protected Boolean Close()
@@ -104,7 +104,7 @@ namespace Zebra.KR
 		{
 			try
 			{
-				return m_port.Open(m_port.m_hPort);
+				return m_port.Open(m_port.m_sPort);
 			}
 			catch (Exception ex)
 			{
@@ -373,12 +373,12 @@ namespace Zebra.KR
 
 		public void SetContinuousMode()
 		{
-			Byte[] bmMode = new Byte[] { ESC, 0x26, 0x50, 0x23, 0x00, ESC, 0x23 };
+			Byte[] continuousMode = new Byte[] { ESC, 0x26, 0x50, 0x23, 0x00, ESC, 0x23 };
 			if (Open())
 			{
 				try
 				{
-					WriteToPrinter(bmMode, bmMode.Length);
+					WriteToPrinter(continuousMode, continuousMode.Length);
 
 				}
 				catch (Exception ex)
@@ -751,7 +751,7 @@ namespace Zebra.KR
 			{
 				// The sheet is drawn through the printer driver on the same port name, not through
 				// the raw command channel.
-				hdc = WinIO.CreateDC("TTP2000.dll", "Ticket Printer TTP 2030", m_port.m_hPort, IntPtr.Zero);
+				hdc = WinIO.CreateDC("TTP2000.dll", "Ticket Printer TTP 2030", m_port.m_sPort, IntPtr.Zero);
 				if (hdc != IntPtr.Zero)
 				{
 					hfont = GdiFont.Create("Tahoma", 11, 0, FW_EXTRABOLD, hdc);
@@ -1183,21 +1183,21 @@ namespace Zebra.KR
 				imgStream = asm.GetManifestResourceStream("KRConfig.blackBar.png");
 
 				// Create a bitmap from the stream
-				Bitmap krLogoBMP = new Bitmap(imgStream);
+				Bitmap blackBarBMP = new Bitmap(imgStream);
 
-				IntPtr hKrLogo = krLogoBMP.GetHbitmap();
-				GdiGraphics.SelectObject(hSBmpCompatibleDC, hKrLogo);
+				IntPtr hBlackBar = blackBarBMP.GetHbitmap();
+				GdiGraphics.SelectObject(hSBmpCompatibleDC, hBlackBar);
 				BitBlt(hdc,
-					   ((xTextRight + xLeftMargin) / 2) - (krLogoBMP.Width / 2),
+					   ((xTextRight + xLeftMargin) / 2) - (blackBarBMP.Width / 2),
 					   yText,
-					   krLogoBMP.Width,
-					   krLogoBMP.Height,
+					   blackBarBMP.Width,
+					   blackBarBMP.Height,
 					   hSBmpCompatibleDC,
 					   0, 0, (Int32)SRCCOPY);
-				yText = yText + krLogoBMP.Height;
+				yText = yText + blackBarBMP.Height;
 				WinIO.DeleteDC(hSBmpCompatibleDC);
-				GdiGraphics.DeleteObject(hKrLogo);
-				krLogoBMP.Dispose();
+				GdiGraphics.DeleteObject(hBlackBar);
+				blackBarBMP.Dispose();
 				imgStream.Dispose();
 
 				yText = yText + cyLineHeight;

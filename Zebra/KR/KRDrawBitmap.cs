@@ -91,14 +91,14 @@ namespace Zebra.KR
             krSettings.Load();
             
             int origHeight = krSettings.GetSetting(KRSettings.ContextHeight).NumericValue();
-            int montableHeigh = 220;
+            int configSheetHeight = 220;
             // The page height is converted from mm to 203 dpi dots: 220 mm * 203 / 25.4 = 1758
             // dots. Width uses the same conversion, so 80 mm gives 639 dots.
-            bitmapHeightInPixel = (int)(montableHeigh * 203.0 / 25.4);
+            bitmapHeightInPixel = (int)(configSheetHeight * 203.0 / 25.4);
             bitmapWidthInPixel = (int)(krSettings.GetSetting(KRSettings.ContextWidth).NumericValue() * 203.0 / 25.4);
             // ContextHeight is raised temporarily so the tall page fits. The finally block
             // restores the original value even if drawing throws.
-            krSettings.UpdateAndSave(KRSettings.ContextHeight, montableHeigh);
+            krSettings.UpdateAndSave(KRSettings.ContextHeight, configSheetHeight);
 
             ConfigBitmap = new Bitmap(bitmapWidthInPixel, bitmapHeightInPixel); 
             ConfigGraphic = Graphics.FromImage(ConfigBitmap); 

@@ -57,7 +57,7 @@ namespace Zebra.KR
             string TagName;
             string strUTF = null;
 
-            byte[] bytUTF8;
+            byte[] bytUTF16;
 
             int i = 0;
             int j = 0;
@@ -141,8 +141,8 @@ namespace Zebra.KR
 
                     // Widens each byte to a UTF-16 char so that string searches can be used. Bytes
                     // outside ASCII become '?'.
-                    bytUTF8 = Encoding.Convert(Encoding.ASCII, Encoding.Unicode, bytFile, j, first);
-                    strUTF = Encoding.Unicode.GetString(bytUTF8, 0, bytUTF8.Length);
+                    bytUTF16 = Encoding.Convert(Encoding.ASCII, Encoding.Unicode, bytFile, j, first);
+                    strUTF = Encoding.Unicode.GetString(bytUTF16, 0, bytUTF16.Length);
 
                     // IndexOf finds the first match in the window, so the tag name is matched
                     // wherever it first appears, even inside an earlier tag.

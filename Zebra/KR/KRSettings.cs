@@ -331,9 +331,9 @@ namespace Zebra.KR
                     // Darkness is also written to key "7", both in the map and in the registry.
                     // Update has already thrown for an unknown setting, so nothing reaches the
                     // registry in that case.
-                    KRSetting speedSetting = (KRSetting)m_settings["7"];
-                    speedSetting.SetValue(value);
-                    SetRegKey(speedSetting.Setting(), speedSetting.Value());
+                    KRSetting primaryPulseTimeSetting = (KRSetting)m_settings["7"];
+                    primaryPulseTimeSetting.SetValue(value);
+                    SetRegKey(primaryPulseTimeSetting.Setting(), primaryPulseTimeSetting.Value());
                     SetRegKey(setting, value);
                 }
                 else if (setting.CompareTo(Speed) == 0)
@@ -379,9 +379,9 @@ namespace Zebra.KR
                 if (setting.CompareTo(Darkness) == 0)
                 {
                     // Same darkness-to-"7" mirroring as the string overload.
-                    KRSetting speedSetting = (KRSetting)m_settings["7"];
-                    speedSetting.SetValue(Convert.ToString(value));
-                    SetRegKey(speedSetting.Setting(), speedSetting.Value());
+                    KRSetting primaryPulseTimeSetting = (KRSetting)m_settings["7"];
+                    primaryPulseTimeSetting.SetValue(Convert.ToString(value));
+                    SetRegKey(primaryPulseTimeSetting.Setting(), primaryPulseTimeSetting.Value());
                     SetRegKey(setting, Convert.ToString(value));
                 }
                 else if (setting.CompareTo(Speed) == 0)

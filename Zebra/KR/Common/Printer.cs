@@ -36,7 +36,7 @@ namespace Zebra.KR.Common
         private static extern int GetPrinterStatus(int hPrinter, ref byte status);
 
         private int m_hPrinter = -1;
-        public String m_hPort = "";
+        public String m_sPort = "";
 
         // *****************************************************************
         public Printer() { }
@@ -44,7 +44,7 @@ namespace Zebra.KR.Common
   
         private bool GetParam(byte param, ref byte[] value)
         {
-            bool reval = false;
+            bool retVal = false;
 
             // Parameter query command whose last byte is replaced by param.
             byte[] temp = { 0x1B, 0x05, (byte)'P', 0x00 };
@@ -66,13 +66,13 @@ namespace Zebra.KR.Common
                     if (bytesRead > 0)
                     {
                         value = (byte[])tempvalue.Clone();
-                        reval = true;
+                        retVal = true;
                     }
                 }
             }
             catch { }
 
-            return reval;
+            return retVal;
         }
         // *****************************************************************
         public bool Open(String port)
@@ -282,7 +282,7 @@ namespace Zebra.KR.Common
         // *****************************************************************
         public bool GetParameters(ref byte[] values)
         {
-            bool reval = false;
+            bool retVal = false;
 
             // GetParam succeeds only with a copy of its own 1025-byte buffer, so a success here
             // hands back 1025 bytes.
@@ -293,11 +293,11 @@ namespace Zebra.KR.Common
                 if (tempvalues != null)
                 {
                     values = (byte[])tempvalues.Clone();
-                    reval = true;
+                    retVal = true;
                 }
             }
 
-            return reval;
+            return retVal;
         }
     }
 }
