@@ -52,7 +52,6 @@ namespace FWDownload
             {
                 fname = "TTP2030Firmware";
             }
-            StringBuilder logText = new StringBuilder();
             FileStream fileLog = new FileStream(fname + ".log", FileMode.Create);
             StreamWriter fsLog = new StreamWriter(fileLog);
             fsLog.Write(logger);

@@ -441,7 +441,7 @@ namespace Zebra.KR
 									if (enuSizeState == SizeState.rsBuildBuffer)
 									{					
 										Array.Copy(bytFeedLine, 0, bytOutput, lngOutputEndAddr, 2);
-										bytOutput[lngOutputEndAddr + 2] = (byte)255;
+										bytOutput[lngOutputEndAddr + 2] = 255;
 									}
 									lngBlankCounter -= 255;
 									lngOutputEndAddr += 3;
@@ -563,7 +563,7 @@ namespace Zebra.KR
 								if (enuSizeState == SizeState.rsBuildBuffer)
 								{
 									bytOutput[lngOutputEndAddr] = 1;
-									bytOutput[lngOutputEndAddr + 1] = (byte)255;
+									bytOutput[lngOutputEndAddr + 1] = 255;
 								}
 								lngRepeatCounter -= 255;
 								lngOutputEndAddr += 2;

@@ -510,7 +510,7 @@ namespace Zebra.KR
 			}
 			else if (PageMode.NumericValue() == (int)PAGEMODE.pm_RollBased)
 			{
-				tmp.iVal = (Int16)92;// default for roll based
+				tmp.iVal = 92;// default for roll based
 				command[3] = 0x25;
 				command[4] = tmp.byte2;
 				command[5] = tmp.byte1;
@@ -544,8 +544,8 @@ namespace Zebra.KR
 			}
 			else
 			{
-				command[4] = (Byte)0x00;
-				command[5] = (Byte)0x00;
+				command[4] = 0x00;
+				command[5] = 0x00;
 			}
 			WriteToPrinter(command, 6);
 
@@ -726,7 +726,7 @@ namespace Zebra.KR
 		{
 			KRDrawBitmap printBitmap = new KRDrawBitmap(m_port);
 			Bitmap toBePrinted = printBitmap.DrawParameterAndConfigToBitmap(parameters, configItems);
-			int bytesSent = PrintBitmap(toBePrinted);
+			PrintBitmap(toBePrinted);
 		}
 
 		public void createAndPrintConfigLabelViaDC(
@@ -998,7 +998,7 @@ namespace Zebra.KR
 					   zebraHeadBMP.Height,
 					   hSBmpCompatibleDC,
 					   0, 0,
-					   (Int32)SRCCOPY);
+					   SRCCOPY);
 				yText = yText + zebraHeadBMP.Height;
 				yText = yText + cyLineHeight;
 				WinIO.DeleteDC(hSBmpCompatibleDC);
@@ -1193,7 +1193,7 @@ namespace Zebra.KR
 					   blackBarBMP.Width,
 					   blackBarBMP.Height,
 					   hSBmpCompatibleDC,
-					   0, 0, (Int32)SRCCOPY);
+					   0, 0, SRCCOPY);
 				yText = yText + blackBarBMP.Height;
 				WinIO.DeleteDC(hSBmpCompatibleDC);
 				GdiGraphics.DeleteObject(hBlackBar);

@@ -340,7 +340,7 @@ namespace Zebra.KR
             {
                 i = WidthOfRasterAreaInBytes - 1;
                 LR = (bitmapWidthInPixel - 1) % 8;
-                h = (int)bitmapWidthInPixel - 1;
+                h = bitmapWidthInPixel - 1;
                 Pix = (-1);
             }
 
@@ -358,7 +358,7 @@ namespace Zebra.KR
                 else
                 {
                     // Dither it
-                    Temp = (int)((LRND.Next(1, RAND_MAX) * (pGK21[h] - MAX_13)) / RAND_MAX);
+                    Temp = (LRND.Next(1, RAND_MAX) * (pGK21[h] - MAX_13)) / RAND_MAX;
 
                     if (HE > 0 && Temp > 0 || HE < 0 && Temp < 0)
                     {
@@ -366,7 +366,7 @@ namespace Zebra.KR
                     }
 
                     HE = Temp;
-                    pGK21[h] += (Int16)(Error[h] + (Int16)HEOld);
+                    pGK21[h] += (Int16)(Error[h] + HEOld);
 
                     // A dot is printed when the value plus error plus noise passes the 4096
                     // threshold.

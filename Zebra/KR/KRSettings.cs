@@ -86,7 +86,7 @@ namespace Zebra.KR
         {
             // Load stops at the first missing key. The defaults are then written to the registry
             // and loaded again.
-            if (!Load() == true)
+            if (!Load())
                 LoadDefaults();
         }
 
@@ -610,7 +610,7 @@ namespace Zebra.KR
             RegistryKey parentKey = Registry.LocalMachine.CreateSubKey("Printers\\" + m_strRegKey + "\\Settings\\" + keyName);
             try
             {
-                parentKey.SetValue("Value", (String)value);
+                parentKey.SetValue("Value", value);
             }
             catch
             {
@@ -721,7 +721,7 @@ namespace Zebra.KR
             KRSetting tempSetting = (KRSetting)m_settings[keyName];
 
             return Zebra.KR.Common.Registry.SetValue(Zebra.KR.Common.Registry.RootKey.HKEY_LOCAL_MACHINE, "Printers\\" + m_strRegKey
-                + "\\Settings\\" + keyName, "Value", tempSetting.Value().ToString());
+                + "\\Settings\\" + keyName, "Value", tempSetting.Value());
         }
         #endregion
         // ***************************************************************

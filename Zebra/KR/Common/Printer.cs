@@ -277,7 +277,7 @@ namespace Zebra.KR.Common
         // *****************************************************************
         public bool IsOpen()
         {
-            return (m_hPrinter != -1) ? true : false;
+            return m_hPrinter != -1;
         }
         // *****************************************************************
         public bool GetParameters(ref byte[] values)

@@ -194,13 +194,13 @@ namespace Zebra.KR.Common
                     regKey = Microsoft.Win32.Registry.ClassesRoot;
                     break;
                 case RootKey.HKEY_CURRENT_USER:
-                    regKey = regKey = Microsoft.Win32.Registry.CurrentUser;
+                    regKey = Microsoft.Win32.Registry.CurrentUser;
                     break;
                 case RootKey.HKEY_LOCAL_MACHINE:
-                    regKey = regKey = Microsoft.Win32.Registry.LocalMachine;
+                    regKey = Microsoft.Win32.Registry.LocalMachine;
                     break;
                 case RootKey.HKEY_USERS:
-                    regKey = regKey = Microsoft.Win32.Registry.Users;
+                    regKey = Microsoft.Win32.Registry.Users;
                     break;
                 default:
                     regKey = null;
