@@ -43,10 +43,10 @@ namespace Zebra.Drawing
 			logFont.lfPitchAndFamily = 0;
 
 			int bytesForStructure = Marshal.SizeOf( logFont );
-			// The face name follows the structure as LF_FACESIZE UTF-16 chars. The zero-fill flag
-			// (64) keeps the name terminated, as at most LF_FACESIZE - 1 chars are copied.
+			// The face name follows the structure as LF_FACESIZE UTF-16 chars. The zero-fill in
+			// LPTR keeps the name terminated, as at most LF_FACESIZE - 1 chars are copied.
 			int nBytes = bytesForStructure + LF_FACESIZE * 2;
-			IntPtr hLogFont = NativeHeap.LocalAlloc( 64, nBytes);
+			IntPtr hLogFont = NativeHeap.LocalAlloc( NativeHeap.LPTR, nBytes);
 
 			if( hLogFont == IntPtr.Zero)
 				return IntPtr.Zero;

@@ -145,10 +145,10 @@ namespace Zebra.KR
 		public string getConfigSheetsXMLFromPrinter()
 		{
 			Byte[] getConfigData = new Byte[] {
-				0x1b, 0x26, 0x70, 0x42, 0x01, //Formatting command for binary mode
-				0x1b, 0x26, 0x50, 0x43, 0x0a, //Fomatting command for ending a configuration session (this is needed even though we did not start one.
-				0x1b, 0x05, 0x51, 0x00,  //Program Interrupt Call > Clear the XML response buffer
-				0x1b, 0x05, 0x63,        //Program Interrupt Call > Capture Configuration Settings (in XML)
+				ESC, 0x26, 0x70, 0x42, 0x01, //Formatting command for binary mode
+				ESC, 0x26, 0x50, 0x43, 0x0a, //Fomatting command for ending a configuration session (this is needed even though we did not start one.
+				ESC, 0x05, 0x51, 0x00,  //Program Interrupt Call > Clear the XML response buffer
+				ESC, 0x05, 0x63,        //Program Interrupt Call > Capture Configuration Settings (in XML)
 			};
 			if (Open())
 			{
@@ -448,10 +448,10 @@ namespace Zebra.KR
 			ShortToByte tmp = new ShortToByte();
 
 			//secondary pulse time
-			command[0] = 0x1B;
+			command[0] = ESC;
 			command[1] = 0x26;
 			command[2] = 0x70;
-			command[3] = 0x06;
+			command[3] = (Byte)PRINTERPARAMETER.SecondaryBurntime;
 			// Values are cast to Int16; anything outside -32768..32767 wraps silently.
 			tmp.iVal = (Int16)SecondaryPulseTime.NumericValue();
 			// Parameter commands are ESC & p, the parameter number, then the value high byte
@@ -462,14 +462,14 @@ namespace Zebra.KR
 			WriteToPrinter(command, 6);
 
 			//Primary Pulse Time
-			command[3] = 0x07;
+			command[3] = (Byte)PRINTERPARAMETER.PrimaryBurntime;
 			tmp.iVal = (Int16)PrimaryPulseTime.NumericValue();
 			command[4] = tmp.byte2;
 			command[5] = tmp.byte1;
 			WriteToPrinter(command, 6);
 
 			//speed
-			command[3] = 0x08;
+			command[3] = (Byte)PRINTERPARAMETER.MaxPrintSpeed;
 			command[4] = (Byte)Speed.NumericValue();
 			// Speed takes a single value byte, so only the first five bytes are sent; the stale
 			// byte in command[5] from the previous parameter is never transmitted.
@@ -477,18 +477,18 @@ namespace Zebra.KR
 
 			//Presenter Loop
 			tmp.iVal = (Int16)PresenterLoopLength.NumericValue();
-			command[3] = 0x09;
+			command[3] = (Byte)PRINTERPARAMETER.PresenterLoopLength;
 			command[4] = tmp.byte2;
 			command[5] = tmp.byte1;
 			WriteToPrinter(command, 6);
 
 			//auto cut after formfeed - false
-			command[3] = 0x22;
+			command[3] = (Byte)PRINTERPARAMETER.AutoCutAfterFF;
 			command[4] = 0x00;
 			WriteToPrinter(command, 5);
 
 			//cut mode
-			command[3] = 0x23;
+			command[3] = (Byte)PRINTERPARAMETER.TofSynch;
 			// Only black-mark mode turns on top-of-form synchronisation; page and roll modes both
 			// send 0.
 			if (PageMode.NumericValue() == (int)PAGEMODE.pm_BlackMarkBased)
@@ -503,7 +503,7 @@ namespace Zebra.KR
 				// Page length is the context height minus the top margin, e.g. height 220 with top
 				// margin 20 sends 200 as 0x00, 0xC8.
 				tmp.iVal = (Int16)(ContextHeight.NumericValue() - (TopMargin.NumericValue())); //current height minus top margin
-				command[3] = 0x25;
+				command[3] = (Byte)PRINTERPARAMETER.PageLength;
 				command[4] = tmp.byte2;
 				command[5] = tmp.byte1;
 				WriteToPrinter(command, 6);
@@ -511,14 +511,14 @@ namespace Zebra.KR
 			else if (PageMode.NumericValue() == (int)PAGEMODE.pm_RollBased)
 			{
 				tmp.iVal = 92;// default for roll based
-				command[3] = 0x25;
+				command[3] = (Byte)PRINTERPARAMETER.PageLength;
 				command[4] = tmp.byte2;
 				command[5] = tmp.byte1;
 				WriteToPrinter(command, 6);
 			}
 			else
 			{
-				command[3] = 0x25;
+				command[3] = (Byte)PRINTERPARAMETER.PageLength;
 				tmp.iVal = (Int16)ContextHeight.NumericValue();
 				command[4] = tmp.byte2;
 				command[5] = tmp.byte1;
@@ -526,14 +526,14 @@ namespace Zebra.KR
 			}
 
 			//Presenter Timeout
-			command[3] = 0x2D;
+			command[3] = (Byte)PRINTERPARAMETER.EjectRetractTimeout;
 			tmp.iVal = (short)PresenterTimeout.NumericValue();
 			command[4] = tmp.byte2;
 			command[5] = tmp.byte1;
 			WriteToPrinter(command, 6);
 
 			//Presenter Length Addition
-			command[3] = 0x2F;
+			command[3] = (Byte)PRINTERPARAMETER.WallCompensation;
 			// The addition is sent only when it is in 1..600; zero, negative or larger values are
 			// written as 0 instead of being clipped.
 			if ((PresenterLengthAddition.NumericValue() > 0) & (PresenterLengthAddition.NumericValue() <= 600))
@@ -550,14 +550,14 @@ namespace Zebra.KR
 			WriteToPrinter(command, 6);
 
 			// Print width (ContextWidth)
-			command[3] = 0x30;
+			command[3] = (Byte)PRINTERPARAMETER.PrintWidth;
 			// The width is cast to a single byte, so values above 255 wrap around.
 			command[4] = (Byte)ContextWidth.NumericValue();
 			WriteToPrinter(command, 5);
 
 			//Cut Length and advanving before the actual cut 
 			//After two bytes of feed job submited by user, before cutting, Printer advances this specified amount
-			command[3] = 0x31;
+			command[3] = (Byte)PRINTERPARAMETER.AdvanceBeforeCut;
 			command[4] = 0x00;
 			WriteToPrinter(command, 5);
 
@@ -622,7 +622,7 @@ namespace Zebra.KR
 			if (PageMode.NumericValue() != (int)PAGEMODE.pm_BlackMarkBased)
 			{
 				//advance the paper to the line number below (-1) (0 is it)
-				FFSequence[0] = 0x1B;
+				FFSequence[0] = ESC;
 				FFSequence[1] = 0x4A;
 				FFSequence[2] = 0x60; //Non-Printing Feed 1mm (Feeds paper)
 				if (BottomMargin.NumericValue() > 0)// if we have a bottom margin the default is 0
@@ -637,14 +637,14 @@ namespace Zebra.KR
 			// End of print command
 			// ****  [ESC5]  ====> IMPORTANT TO CUT PERFECT PRESENTER (PC550)
 			// **** [ESC 0x1e]  ====> JUST CUT ! IT WILL FIX THE ISSUE WITHPC550, BECAUSE THE CUTTER NEED SOME TIME TO SYNCHRONIZE AFTER THE BITMAP DOWNLOAD *****
-			FFSequence[0] = 0x1B;
-			FFSequence[1] = 0x1E;
+			FFSequence[0] = ESC;
+			FFSequence[1] = CutOnly;
 			if (ClearPresenter.NumericValue() == 1) //Perfect Presenter is connected - PC550
 			{
-				FFSequence[2] = 0x1B;
-				FFSequence[3] = 0x0C;
+				FFSequence[2] = ESC;
+				FFSequence[3] = FormFeed;
 				FFSequence[4] = 0x01;
-				FFSequence[5] = 0x05;  //this is the presenter reset bit
+				FFSequence[5] = ClearPresenterCommand;  //this is the presenter reset bit
 				WriteToPrinter(FFSequence, 6);
 
 			}
@@ -673,7 +673,7 @@ namespace Zebra.KR
 		{
 			if (Open())
 			{
-				Byte[] configSheetCommand = new Byte[] { 0x1B, 0x50, 0x00 };
+				Byte[] configSheetCommand = new Byte[] { ESC, 0x50, 0x00 };
 				try
 				{
 					WriteToPrinter(configSheetCommand, configSheetCommand.Length);
@@ -695,7 +695,7 @@ namespace Zebra.KR
 
 		public void DisableActiveStatus()
 		{
-			Byte[] command = new Byte[] { 0x1B, 0x26, 0x50, 0x41, 0x00, 0x1B, 0x26, 0x4, 0x00 };
+			Byte[] command = new Byte[] { ESC, 0x26, 0x50, 0x41, 0x00, ESC, 0x26, 0x4, 0x00 };
 			//ESC&PA<00> = active status disable, followed by ESC&<04><00> = save the parameters
 			if (Open())
 			{
@@ -710,7 +710,7 @@ namespace Zebra.KR
 
 		public void SaveParameter()
 		{
-			Byte[] command = new Byte[] { 0x1B, 0x26, 0x4, 0x00 }; // ESC&<04><00> = to save the parameter. Saves all information that is on the current config card
+			Byte[] command = new Byte[] { ESC, 0x26, 0x4, 0x00 }; // ESC&<04><00> = to save the parameter. Saves all information that is on the current config card
 			if (Open())
 			{
 				WriteToPrinter(command, command.Length);
@@ -1031,7 +1031,7 @@ namespace Zebra.KR
 				// The font it replaces was made here, so it is deleted.
 				GdiGraphics.DeleteObject(GdiGraphics.SelectObject(hdc, hfont));
 				SetTextAlign(hdc, TA_LEFT);
-				GdiGraphics.ExtTextOut(hdc, 30, yText, 0, IntPtr.Zero,
+				GdiGraphics.ExtTextOut(hdc, xLeftMargin, yText, 0, IntPtr.Zero,
 							  "Parameters (Default Tray):", "Parameters (Default Tray):".Length, IntPtr.Zero);
 				yText = yText + cyLineHeight;
 

@@ -284,16 +284,16 @@ namespace Zebra.KR
             int iC;
             // The scale makes 255^1.4 map to 8192. For example, 128 gives (128/255)^1.4 * 8192,
             // about 3121, so mid-grays lighten to offset dot growth.
-            double MAX_RGB_14 = Math.Pow(255.0, GAMMA_K) / 8192.00;
+            double MAX_RGB_14 = Math.Pow(MAX_8, GAMMA_K) / MAX_14;
             for (iC = 2; iC < MAX_8; iC++)
             {
                 pGK[iC] = (Int16)(Math.Pow(iC, GAMMA_K) / MAX_RGB_14 + 0.5);
             }
-            pGK[MAX_8] = 8192;
+            pGK[MAX_8] = MAX_14;
 
             // 8192 * 1.3 + 0.5 gives 10650. A printed dot subtracts more than full black, which
             // accounts for dot spread.
-            iDotK = (Int16)(8192 * DOT_K + 0.5);
+            iDotK = (Int16)(MAX_14 * DOT_K + 0.5);
         }
 
         private bool RasterRow(byte[] Row)
