@@ -40,7 +40,7 @@ namespace Zebra.KR
         public Bitmap ConfigBitmap;
         public Graphics ConfigGraphic;
         public Font drawingFont;
-        public Brush drawingBrush = new SolidBrush(Color.Black);
+        public Brush drawingBrush;
         public Rectangle drawingArea;
         int xLeftMargin = 30;
         public float boldFontHeightInPoints = 15;
